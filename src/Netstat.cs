@@ -136,8 +136,7 @@ namespace ServVulnCheck
                     ip_ports = splitIpPort(parts[3]);
                     remote_ip = ip_ports[0];
                     remote_port = ip_ports[1];
-                    // state is not cleared, so a UDP line keeps the state of the TCP entry before
-                    // it.
+                    state = "";
                     if (parts.Length > 4) //UDP entries carry no state
                     {
                         state = parts[4];

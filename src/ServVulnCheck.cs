@@ -210,7 +210,7 @@ internal class SystemInfoCollector : ResultObjectDecor
             Microsoft.Win32.Registry.LocalMachine.OpenSubKey
             ("Software\\Microsoft\\Windows NT\\CurrentVersion");
         // This returns null when the value is absent. The caller stores that as the OS name.
-        String osname = (String)cvKey.GetValue("productName");
+        String osname = (String)cvKey.GetValue("ProductName");
         cvKey.Close();
         return osname;
     }

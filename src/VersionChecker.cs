@@ -75,18 +75,14 @@ namespace ServVulnCheck
             int check_minor = int.Parse(check_splitted[1]);
             int check_build = int.Parse(check_splitted[2]);
 
-            // Lower parts are compared even when a higher part is smaller. For example, current
-            // 1.3.0 against remote 0.4.0 returns true because 4 > 3.
-            if (check_major > cur_major)
-                return true;
+            // A lower part counts only when the higher parts are equal.
+            if (check_major != cur_major)
+                return check_major > cur_major;
             else
-            if (check_minor > cur_minor)
-                    return true;
+            if (check_minor != cur_minor)
+                    return check_minor > cur_minor;
                 else
-                if (check_build > cur_build)
-                        return true;
-
-            return false;
+                    return check_build > cur_build;
         }
 
         /// <summary>
