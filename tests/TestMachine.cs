@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
+using System.Reflection;
 using Microsoft.Win32;
 using Xunit;
 
@@ -85,6 +87,27 @@ namespace ServVulnCheck.Tests
         {
             return security(id, time, "TargetUserName", user, "TargetDomainName", domain, "LogonType", type.ToString(),
                 "LogonProcessName", "NtLmSsp", "WorkstationName", workstation, "IpAddress", ip);
+        }
+
+        /// <summary>Program.Main run in the machine's folder; gives the zip it leaves there.</summary>
+        public ZipArchive runProgram()
+        {
+            string cwd = Environment.CurrentDirectory;
+            int listeners = Trace.Listeners.Count;
+            Environment.CurrentDirectory = root;
+            try
+            {
+                typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+                while (Trace.Listeners.Count > listeners)
+                {
+                    Trace.Listeners.RemoveAt(listeners);
+                }
+            }
+            return ZipFile.OpenRead(Path.Combine(root, "ServVulnCheck_out.zip"));
         }
 
         public void Dispose()
