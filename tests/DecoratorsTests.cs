@@ -8,11 +8,6 @@ namespace ServVulnCheck.Tests
 {
     public class DecoratorsTests
     {
-        static string[] rows(DataTable table)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => String.Join("|", r.ItemArray)).ToArray();
-        }
-
         [Fact]
         public void hostsTableHasARowForEachNameAndSkipsCommentsAndBlankLines()
         {
@@ -24,7 +19,7 @@ namespace ServVulnCheck.Tests
 
                 DataSet result = new HostsInfoCollector(new ConcreteResultObject()).getResultDataSet();
 
-                Assert.Equal(new[] { "10.0.0.5|intranet", "10.0.0.5|intranet.corp.local", "::1|localhost" }, rows(result.Tables["Hosts"]));
+                Assert.Equal(new[] { "10.0.0.5|intranet", "10.0.0.5|intranet.corp.local", "::1|localhost" }, TestMachine.rows(result.Tables["Hosts"]));
             }
         }
 
@@ -56,7 +51,7 @@ namespace ServVulnCheck.Tests
 
                 DataSet result = new AppsInfoCollector(new ConcreteResultObject()).getResultDataSet();
 
-                Assert.Equal(new[] { "7-Zip 16.04 (x64)|16.04|Igor Pavlov|20170301", "Java 8 Update 111|||" }, rows(result.Tables["InstalledApps"]));
+                Assert.Equal(new[] { "7-Zip 16.04 (x64)|16.04|Igor Pavlov|20170301", "Java 8 Update 111|||" }, TestMachine.rows(result.Tables["InstalledApps"]));
             }
         }
 
@@ -75,7 +70,7 @@ namespace ServVulnCheck.Tests
                 DataSet result = new NetshAdvf(new ConcreteResultObject()).getResultDataSet();
 
                 Assert.Equal(new[] { "Domain|State|ON", "Domain|Firewall Policy|BlockInbound,AllowOutbound", "Domain|MaxFileSize|4096", "Public|State|OFF" },
-                    rows(result.Tables["Firewall"]));
+                    TestMachine.rows(result.Tables["Firewall"]));
             }
         }
     }

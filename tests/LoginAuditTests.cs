@@ -35,11 +35,6 @@ namespace ServVulnCheck.Tests
             return director.getLoginAudit().getResultDataSet();
         }
 
-        static string[] rows(DataTable table, params string[] columns)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => String.Join("|", columns.Select(c => r[c]))).ToArray();
-        }
-
         [Fact]
         public void loginAuditFindsBruteForceLocalFailuresAndPublicRemoteLogins()
         {
@@ -61,17 +56,17 @@ namespace ServVulnCheck.Tests
                 DataSet result = audit();
 
                 Assert.Equal(new[] { "203.0.113.50|KALI|5|CORP\\Administrator, " },
-                    rows(result.Tables["UnsuccessfulRemoteLoginBySrc"], "source_ip", "source_workst", "attempts_count", "users"));
+                    TestMachine.rows(result.Tables["UnsuccessfulRemoteLoginBySrc"], "source_ip", "source_workst", "attempts_count", "users"));
                 Assert.Equal(new[] { "bob|5|LOCAL", "CORP\\Administrator|5|REMOTE" },
-                    rows(result.Tables["UnsuccessfulLoginAttemptsByUser"], "user", "attempts_count", "type"));
+                    TestMachine.rows(result.Tables["UnsuccessfulLoginAttemptsByUser"], "user", "attempts_count", "type"));
                 Assert.Equal(new[] { "alice|198.51.100.7|" + t.AddHours(1) },
-                    rows(result.Tables["SuccessfulRemoteLogins"], "account", "source_ip", "date"));
+                    TestMachine.rows(result.Tables["SuccessfulRemoteLogins"], "account", "source_ip", "date"));
                 DataTable stats = result.Tables["UserLoginStatistics"];
                 Assert.Equal(new[] { "bob|0|5|0|0", "CORP\\Administrator|0|0|0|5", "alice|0|0|2|0" },
-                    rows(stats, "user", "local_successful_count", "local_failed_count", "remote_successful_count", "remote_failed_count"));
+                    TestMachine.rows(stats, "user", "local_successful_count", "local_failed_count", "remote_successful_count", "remote_failed_count"));
                 Assert.Equal(new[] { "|" + t.AddMinutes(30) + "|" + t.AddMinutes(30).AddSeconds(4) + "||||",
                         "|||||" + t + "|" + t.AddSeconds(40), "|||" + t.AddHours(1) + "|" + t.AddHours(2) + "||" },
-                    rows(stats, "local_successful_first", "local_failed_first", "local_failed_last",
+                    TestMachine.rows(stats, "local_successful_first", "local_failed_first", "local_failed_last",
                         "remote_successful_first", "remote_successful_last", "remote_failed_first", "remote_failed_last"));
             }
         }
@@ -117,7 +112,7 @@ namespace ServVulnCheck.Tests
                 }
 
                 Assert.Equal(new[] { "203.0.113.3|5|CORP\\mallory, " },
-                    rows(result.Tables["UnsuccessfulRemoteLoginBySrc"], "source_ip", "attempts_count", "users"));
+                    TestMachine.rows(result.Tables["UnsuccessfulRemoteLoginBySrc"], "source_ip", "attempts_count", "users"));
                 Assert.DoesNotContain(result.Tables["UserLoginStatistics"].Rows.Cast<DataRow>(), r => r["user"].ToString().Contains("SYSTEM"));
                 Assert.Contains("462x LOGS: 5  THEIR 261 LOGS: 2  DATE: " + t.AddHours(1), trace.ToString());
             }
@@ -136,19 +131,19 @@ namespace ServVulnCheck.Tests
                 machine.log(RCM + "/Operational",
                     machine.evt(RCM, 1149, t.AddSeconds(-1), "<UserData><EventXML xmlns='Event_NS'><Param1>alice</Param1><Param2>CORP</Param2><Param3>198.51.100.7</Param3></EventXML></UserData>"));
 
-                DataSet tables = new DataSet();
+                DataSet tables;
                 using (ZipArchive zip = machine.runProgram())
                 {
-                    tables.ReadXml(zip.GetEntry("tables.xml").Open());
+                    tables = TestMachine.tables(zip);
                 }
 
                 string host = Environment.MachineName;
-                Assert.Equal(new[] { "4624|1|198.51.100.7|CORP|alice|10|NtLmSsp|HOMEPC|" + t.ToString("yyyy-MM-ddTHH:mm:sszzz") },
-                    rows(tables.Tables["security_logs"], "event_id", "event_record_id", "source_ip", "domain", "user", "logon_type", "logon_process_name", "workstation_name", "log_time"));
-                Assert.Equal(new[] { "21|2|198.51.100.7|CORP|alice|" + host + "|" + t.AddSeconds(2).ToString("yyyy-MM-ddTHH:mm:sszzz") },
-                    rows(tables.Tables["terminalservices_localsessionmanager"], "event_id", "event_record_id", "source_ip", "domain", "user", "workstation_name", "log_time"));
-                Assert.Equal(new[] { "1149|4|198.51.100.7|CORP|alice|" + host + "|" + t.AddSeconds(-1).ToString("yyyy-MM-ddTHH:mm:sszzz") },
-                    rows(tables.Tables["terminalservices_remoteconnectionmanager"], "event_id", "event_record_id", "source_ip", "domain", "user", "workstation_name", "log_time"));
+                Assert.Equal(new[] { "4624|1|198.51.100.7|CORP|alice|10|NtLmSsp|HOMEPC|" + TestMachine.xml(t) },
+                    TestMachine.rows(tables.Tables["security_logs"], "event_id", "event_record_id", "source_ip", "domain", "user", "logon_type", "logon_process_name", "workstation_name", "log_time"));
+                Assert.Equal(new[] { "21|2|198.51.100.7|CORP|alice|" + host + "|" + TestMachine.xml(t.AddSeconds(2)) },
+                    TestMachine.rows(tables.Tables["terminalservices_localsessionmanager"], "event_id", "event_record_id", "source_ip", "domain", "user", "workstation_name", "log_time"));
+                Assert.Equal(new[] { "1149|4|198.51.100.7|CORP|alice|" + host + "|" + TestMachine.xml(t.AddSeconds(-1)) },
+                    TestMachine.rows(tables.Tables["terminalservices_remoteconnectionmanager"], "event_id", "event_record_id", "source_ip", "domain", "user", "workstation_name", "log_time"));
             }
         }
 
@@ -165,7 +160,7 @@ namespace ServVulnCheck.Tests
                 DataSet result = new AppsInfoCollector(new ConcreteResultObject()).getResultDataSet();
 
                 Assert.Equal(new[] { "1034|Old Tool|Vendor Ltd.|" + t, "1035|Reader|Vendor Ltd.|" + t },
-                    rows(result.Tables["AppsEvents"], "event_id", "app_name", "app_publisher", "log_time"));
+                    TestMachine.rows(result.Tables["AppsEvents"], "event_id", "app_name", "app_publisher", "log_time"));
             }
         }
 

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Reflection;
+using System.Linq;
+using System.Xml;
 using Microsoft.Win32;
 using Xunit;
 
@@ -89,25 +91,37 @@ namespace ServVulnCheck.Tests
                 "LogonProcessName", "NtLmSsp", "WorkstationName", workstation, "IpAddress", ip);
         }
 
-        /// <summary>Program.Main run in the machine's folder; gives the zip it leaves there.</summary>
+        /// <summary>
+        /// The program run as a user runs it, in the machine's folder, with the user profiles in its
+        /// Users folder; gives the zip it leaves there.
+        /// </summary>
         public ZipArchive runProgram()
         {
-            string cwd = Environment.CurrentDirectory;
-            int listeners = Trace.Listeners.Count;
-            Environment.CurrentDirectory = root;
-            try
-            {
-                typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
-            }
-            finally
-            {
-                Environment.CurrentDirectory = cwd;
-                while (Trace.Listeners.Count > listeners)
-                {
-                    Trace.Listeners.RemoveAt(listeners);
-                }
-            }
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\"");
+            start.UseShellExecute = false;
+            start.WorkingDirectory = root;
+            start.EnvironmentVariables["HOME"] = Path.Combine(root, "Users", "root");
+            Process.Start(start).WaitForExit();
             return ZipFile.OpenRead(Path.Combine(root, "ServVulnCheck_out.zip"));
+        }
+
+        public static DataSet tables(ZipArchive zip)
+        {
+            DataSet tables = new DataSet();
+            tables.ReadXml(zip.GetEntry("tables.xml").Open());
+            return tables;
+        }
+
+        /// <summary>Each row as its values joined with '|': the columns named, or all.</summary>
+        public static string[] rows(DataTable table, params string[] columns)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => String.Join("|", columns.Length == 0 ? r.ItemArray : columns.Select(c => r[c]))).ToArray();
+        }
+
+        /// <summary>A time as tables.xml writes it.</summary>
+        public static string xml(DateTime time)
+        {
+            return XmlConvert.ToString(time, XmlDateTimeSerializationMode.Local);
         }
 
         public void Dispose()
