@@ -67,14 +67,14 @@ namespace ServVulnCheck.Tests
                     "<Trustee Name='" + name + "' Domain='" + (name == "Jeder" ? "" : "%COMPUTERNAME%") + "' /></Item>";
                 // Everyone under a localized name: only its SID tells it.
                 machine.cimv2(account("Win32_SystemAccount", "Jeder", "S-1-1-0", "") + user("alice", 1001) + user("bob", 1002) + user("carol", 1003) +
-                    "<Win32_Share Name='Public' Path='D:\\Shares\\Public' /><Win32_Share Name='ADMIN$' Path='C:\\Windows' /><Win32_Share Name='C$' Path='C:\\' />" +
-                    "<Win32_LogicalShareSecuritySetting Name='Public'><GetSecurityDescriptor><Descriptor><DACL>" +
+                    "<Win32_Share Name='Team&apos;s' Path='D:\\Shares\\Public' /><Win32_Share Name='ADMIN$' Path='C:\\Windows' /><Win32_Share Name='C$' Path='C:\\' />" +
+                    "<Win32_LogicalShareSecuritySetting Name='Team&apos;s'><GetSecurityDescriptor><Descriptor><DACL>" +
                     ace(0x1200A9, 0, "Jeder") + ace(0x1F01FF, 0, "alice") + ace(0x1301BF, 0, "carol") + ace(0x1301BF, 1, "bob") +
                     "</DACL></Descriptor></GetSecurityDescriptor></Win32_LogicalShareSecuritySetting>");
 
                 DataSet result = new SharesCollector(new ConcreteResultObject()).getResultDataSet();
 
-                Assert.Equal(new[] { "Public|D:\\Shares\\Public||Everyone, " + host + "\\alice, " + host + "\\carol, " + host + "\\bob (denied), |" +
+                Assert.Equal(new[] { "Team's|D:\\Shares\\Public||Everyone, " + host + "\\alice, " + host + "\\carol, " + host + "\\bob (denied), |" +
                         host + "\\alice, " + host + "\\carol, " + host + "\\bob (denied), ", "ADMIN$|C:\\Windows|||", "C$|C:\\|||" },
                     TestMachine.rows(result.Tables["SharedFolders"]));
             }
