@@ -11,8 +11,7 @@ namespace System.Diagnostics.Eventing.Reader
 {
     public enum PathType
     {
-        LogName = 1,
-        FilePath = 2
+        LogName = 1
     }
 
     public class EventLogException : Exception
