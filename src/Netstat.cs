@@ -76,9 +76,11 @@ namespace ServVulnCheck
                 System.Diagnostics.Trace.WriteLine("ERROR: netstat: " + error + output);
                 // On a non-zero exit the error text is returned in place of output; it yields no
                 // TCP/UDP rows, so the table comes out empty.
+                process.Dispose();
                 return error;
             }
 
+            process.Dispose();
             return output;
         }
 

@@ -260,7 +260,9 @@ internal class SystemInfoCollector : ResultObjectDecor
         Microsoft.Win32.RegistryKey key = 
             Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\System");                    
         // Only an EnableLUA value of "0" reports "off"; any other value reports "on". If the key
-        // or the value is missing, this throws, and the caller leaves the uac column empty.
+        // or the value is missing, this throws, and the caller leaves the uac column empty; the
+        // using closes the key then too.
+        using (key)
         if (key.GetValue("EnableLUA").ToString() == "0")
         {
             key.Close();
@@ -290,6 +292,7 @@ internal class SystemInfoCollector : ResultObjectDecor
                 retVal[0] = "enabled";
             else
                 retVal[0] = "disabled";
+            key.Close();
         }
         else
             retVal[0] = "disabled";
@@ -301,6 +304,7 @@ internal class SystemInfoCollector : ResultObjectDecor
                 retVal[1] = "enabled";
             else
                 retVal[1] = "disabled";
+            key2.Close();
         }
         else
             retVal[1] = "disabled";
@@ -320,6 +324,8 @@ internal class SystemInfoCollector : ResultObjectDecor
         // are returned in that order. If either read throws, the caller keeps both entries empty.
         retVal[0] = key.GetValue("PortNumber").ToString();
         retVal[1] = key2.GetValue("PortNumber").ToString();
+        key.Close();
+        key2.Close();
         return retVal;
     }
 }

@@ -72,8 +72,7 @@ namespace ServVulnCheck
                 InvokeMethodOptions invokeOptions = new InvokeMethodOptions();
                 ManagementBaseObject sd = (share.InvokeMethod("GetSecurityDescriptor", null, invokeOptions));
                 ManagementBaseObject descriptor = sd["Descriptor"] as ManagementBaseObject;
-                // dacl may be null when a share has no DACL; the foreach below would then throw
-                // and stop the whole table.
+                // dacl is null when a share has no DACL; such a share lists no trustees.
                 ManagementBaseObject[] dacl = descriptor["DACL"] as ManagementBaseObject[];
                 string shareName = share["Name"] as string;
                 string shareFolderPath = string.Empty;
@@ -87,7 +86,7 @@ namespace ServVulnCheck
                 string escapedShareName = (shareName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
                 ManagementObjectSearcher queryForPath = new ManagementObjectSearcher("SELECT Path FROM Win32_share WHERE Name = '" + escapedShareName + "'"); 
                 // If no Win32_Share has this name, the path stays empty and DirectoryInfo("")
-                // throws outside the inner try.
+                // throws in the inner try, leaving the acl column empty.
                 foreach(ManagementObject shareObj in queryForPath.Get())
                 {                    
                     shareFolderPath = (String)shareObj["Path"];
@@ -95,7 +94,7 @@ namespace ServVulnCheck
                 shareFolderName = share["Name"] as string;
                 
 
-                foreach (ManagementBaseObject acl in dacl)
+                foreach (ManagementBaseObject acl in dacl ?? new ManagementBaseObject[0])
                 {                    
                     ManagementBaseObject trustee = acl["Trustee"] as ManagementBaseObject;
                     string userWithAccess = string.Empty; 
@@ -121,6 +120,12 @@ namespace ServVulnCheck
                         // For an unmappable trustee userWithAccess stays empty, so the lists below
                         // get an entry like ", ".
                         System.Diagnostics.Trace.WriteLine("EXCEPTION: SharesCollector: IdentityNotMapped: " + trustee["Name"]);
+                    }
+                    catch (ArgumentException eg)
+                    {
+                        // A trustee whose SID no longer resolves, such as a deleted account's,
+                        // comes without a name; userWithAccess stays empty as above.
+                        System.Diagnostics.Trace.WriteLine("EXCEPTION: SharesCollector: trustee without a name: " + eg.Message);
                     }
 
                     // AceType 0 is an allow entry; any other type is reported with "(denied)".
@@ -148,10 +153,9 @@ namespace ServVulnCheck
 
                 }
 
-                DirectoryInfo shareInfo = new DirectoryInfo(shareFolderPath);
-
                 try
                 {
+                    DirectoryInfo shareInfo = new DirectoryInfo(shareFolderPath);
                     DirectorySecurity ls = shareInfo.GetAccessControl(AccessControlSections.Access);
                     foreach (FileSystemAccessRule rule in ls.GetAccessRules(true, true, typeof(NTAccount)))
                     {
@@ -160,7 +164,9 @@ namespace ServVulnCheck
                         if (!aclAgainPaths.Contains(rule.IdentityReference.Value))
                         {
                             aclAgainPaths.Add(rule.IdentityReference.Value);
-                            if (((SecurityIdentifier)(new NTAccount(rule.IdentityReference.Value).Translate(typeof(SecurityIdentifier)))).ToString() == "S-1-1-0")
+                            // An orphaned account's SID comes back as a SecurityIdentifier, which
+                            // translates to itself instead of being looked up as a name.
+                            if (rule.IdentityReference.Translate(typeof(SecurityIdentifier)).ToString() == "S-1-1-0")
                             {
                                 aclAgain += "Everyone" + ", ";
                             }

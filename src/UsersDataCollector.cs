@@ -175,6 +175,7 @@ namespace ServVulnCheck
                     {
                         groups.Add(child.Name);
                     }
+                    child.Dispose();
                 }
             }
         }
@@ -212,8 +213,10 @@ namespace ServVulnCheck
                     //skip homeGrouUser$
                 }
                 else users.Add(du["Name"].ToString(), new Tuple<String, String>(negateStrBool(du["Disabled"].ToString()).ToLower(), du["Lockout"].ToString().ToLower()));
-
+                du.Dispose();
             }
+            coll.Dispose();
+            searcher.Dispose();
             // With no accounts found the WinNT provider is queried as a fallback; its users carry
             // no active or lockout values.
             if (users.Count == 0) //HomeGroup is enabled. To handle the native admin user, we use a second method for collecting users.
@@ -241,6 +244,7 @@ namespace ServVulnCheck
                             users.Add(child.Name, new Tuple<string, string>("", ""));
                         } //No further information. Only user name and date created
                     }
+                    child.Dispose();
                 }
             }
         }
@@ -335,7 +339,10 @@ namespace ServVulnCheck
                 DirectoryEntry member = new DirectoryEntry(groupMember);
 
                 lstMembers.Add(member.Name);
+                member.Dispose();
             }
+            groupDirEntry.Dispose();
+            path.Dispose();
             return lstMembers;
         }
     }

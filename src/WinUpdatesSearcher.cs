@@ -22,10 +22,10 @@ namespace ServVulnCheck
         private List<string> patches_MS09_001 = new List<string>() { "KB958687" };
 
         /// <summary>
-        /// A field, not a local. The columns are added on every call, so calling getResultDataSet
-        /// twice on one instance throws DuplicateNameException.
+        /// A field, not a local, so that the has_ methods can fill it; each getResultDataSet call
+        /// starts a new one.
         /// </summary>
-        private DataTable patches_table = new DataTable("Patches");
+        private DataTable patches_table;
 
         public WinUpdatesSearcher(ResultObject resultToBeDecorated) : base(resultToBeDecorated)
             {
@@ -50,6 +50,7 @@ namespace ServVulnCheck
             Wu.Columns.Add("installed_by", typeof(string));
             Wu.Columns.Add("installed_on", typeof(DateTime));
 
+            patches_table = new DataTable("Patches");
             patches_table.Columns.Add("patch", typeof(string));
             patches_table.Columns.Add("installed", typeof(bool));
 
@@ -137,6 +138,8 @@ namespace ServVulnCheck
 
 
                     }
+            ManagementObjectCollection.Dispose();
+            moSearch.Dispose();
 
             // Only hotfix IDs are matched, so the patch check does not depend on whether the date
             // parsed.

@@ -298,8 +298,17 @@ namespace System.Security.Principal
     {
         private string name;
 
+        // As on Windows, a missing or empty name is refused at once.
         public NTAccount(string name)
         {
+            if (name == null)
+            {
+                throw new ArgumentNullException("name");
+            }
+            if (name.Length == 0)
+            {
+                throw new ArgumentException("Argument cannot be empty.", "name");
+            }
             this.name = name;
         }
 

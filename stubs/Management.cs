@@ -101,6 +101,10 @@ namespace System.Management
                 return new ManagementBaseObject(child);
             }
         }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObject : ManagementBaseObject
@@ -135,6 +139,10 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return objects.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 
@@ -177,6 +185,10 @@ namespace System.Management
                 instances = instances.Select(e => Repository.project(e, props.Split(',').Select(p => p.Trim())));
             }
             return new ManagementObjectCollection(instances.Select(e => new ManagementObject(e)));
+        }
+
+        public void Dispose()
+        {
         }
     }
 

@@ -70,12 +70,14 @@ namespace ServVulnCheck.Tests
                     "<Win32_Share Name='Team&apos;s' Path='D:\\Shares\\Public' /><Win32_Share Name='ADMIN$' Path='C:\\Windows' /><Win32_Share Name='C$' Path='C:\\' />" +
                     "<Win32_LogicalShareSecuritySetting Name='Team&apos;s'><GetSecurityDescriptor><Descriptor><DACL>" +
                     ace(0x1200A9, 0, "Jeder") + ace(0x1F01FF, 0, "alice") + ace(0x1301BF, 0, "carol") + ace(0x1301BF, 1, "bob") +
+                    // A deleted account's trustee comes without a name.
+                    "<Item AccessMask='2032127' AceType='0'><Trustee SIDString='S-1-5-21-7-1099' /></Item>" +
                     "</DACL></Descriptor></GetSecurityDescriptor></Win32_LogicalShareSecuritySetting>");
 
                 DataSet result = new SharesCollector(new ConcreteResultObject()).getResultDataSet();
 
-                Assert.Equal(new[] { "Team's|D:\\Shares\\Public||Everyone, " + host + "\\alice, " + host + "\\carol, " + host + "\\bob (denied), |" +
-                        host + "\\alice, " + host + "\\carol, " + host + "\\bob (denied), ", "ADMIN$|C:\\Windows|||", "C$|C:\\|||" },
+                Assert.Equal(new[] { "Team's|D:\\Shares\\Public||Everyone, " + host + "\\alice, " + host + "\\carol, " + host + "\\bob (denied), , |" +
+                        host + "\\alice, " + host + "\\carol, " + host + "\\bob (denied), , ", "ADMIN$|C:\\Windows|||", "C$|C:\\|||" },
                     TestMachine.rows(result.Tables["SharedFolders"]));
             }
         }

@@ -51,6 +51,7 @@ namespace ServVulnCheck.Decorators
             {
                 Trace.WriteLine("ERROR: netsh: " + process.StandardError.ReadToEnd() + output);
             }
+            process.Dispose();
 
             return output;
         }
