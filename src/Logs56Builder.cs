@@ -26,6 +26,12 @@ namespace ServVulnCheck
                         // The one XmlDocument is reused; LoadXml replaces its content for each
                         // record.
                         doc.LoadXml(eventInstance.ToXml());
+                        // Event 56 of another provider may carry fewer than two Data elements, and
+                        // so no address: such a record is skipped.
+                        if (doc.GetElementsByTagName("Data").Count < 2)
+                        {
+                            continue;
+                        }
                         this._evtLogs.Add(new EvtLog(eventInstance.Id, int.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml),
                             doc.GetElementsByTagName("Data")[1].InnerXml, "", "", 0, "", "", eventInstance.TimeCreated));
                         

@@ -165,6 +165,18 @@ namespace ServVulnCheck.Tests
         }
 
         [Fact]
+        public void event56RecordsWithoutAnAddressAreSkipped()
+        {
+            using (TestMachine machine = new TestMachine())
+            {
+                machine.log("System", machine.evt("Application Popup", 56, t, "<EventData><Data>popup</Data></EventData>"),
+                    machine.evt("TermDD", 56, t.AddSeconds(1), "<EventData><Data>\\Device\\Termdd</Data><Data>203.0.113.9</Data></EventData>"));
+
+                Assert.Equal(new[] { "203.0.113.9" }, read(new Logs56Builder()).Select(l => l.source_ip));
+            }
+        }
+
+        [Fact]
         public void aMissingLogLeavesTheListEmpty()
         {
             using (TestMachine machine = new TestMachine())
