@@ -711,7 +711,7 @@ namespace ServVulnCheck
             {
                 return true;
             }
-            else if (Regex.IsMatch(ip, @"172\.2.\."))
+            else if (Regex.IsMatch(ip, @"^172\.2\d\."))
             {
                 return true;
             }

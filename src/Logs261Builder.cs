@@ -22,8 +22,9 @@ namespace ServVulnCheck
             XmlDocument doc = new XmlDocument();
             try
             {
-                EventLogReader eventLogReader = new EventLogReader(query);
+                using (EventLogReader eventLogReader = new EventLogReader(query))
                 for (EventRecord eventInstance = eventLogReader.ReadEvent(); eventInstance != null; eventInstance = eventLogReader.ReadEvent())
+                using (eventInstance)
                 {
                     if (eventInstance.Id == 261)
                     {

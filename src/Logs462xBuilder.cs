@@ -25,8 +25,9 @@ namespace ServVulnCheck
             try
             {
                 EvtLog evtLog;
-                EventLogReader eventLogReader = new EventLogReader(query);
+                using (EventLogReader eventLogReader = new EventLogReader(query))
                 for (EventRecord eventInstance = eventLogReader.ReadEvent(); eventInstance != null; eventInstance = eventLogReader.ReadEvent())
+                using (eventInstance)
                 {
                     if (eventInstance.Id == 4624 || eventInstance.Id == 4625 || eventInstance.Id == 4647 || eventInstance.Id == 4634)
                     {

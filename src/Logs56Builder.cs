@@ -18,8 +18,9 @@ namespace ServVulnCheck
 
             try
             {
-                EventLogReader eventLogReader = new EventLogReader(query);
+                using (EventLogReader eventLogReader = new EventLogReader(query))
                 for (EventRecord eventInstance = eventLogReader.ReadEvent(); eventInstance != null; eventInstance = eventLogReader.ReadEvent())
+                using (eventInstance)
                 {
                     if (eventInstance.Id == 56)
                     {

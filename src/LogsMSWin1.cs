@@ -31,10 +31,11 @@ namespace ServVulnCheck
             try
             {
                 //The reading itself
-                EventLogReader logReader = new EventLogReader(eventsQuery);
+                using (EventLogReader logReader = new EventLogReader(eventsQuery))
                 
                 // ReadEvent returns null once the log is exhausted, which ends the loop.
                 for (EventRecord eventNext = logReader.ReadEvent(); eventNext != null; eventNext = logReader.ReadEvent())
+                using (eventNext)
                 {
                     // Only event 21 is kept; every other record in the log is skipped.
                     if (eventNext.Id == 21)

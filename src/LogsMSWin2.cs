@@ -30,9 +30,11 @@ namespace ServVulnCheck
            
             try
             {
-                EventLogReader logReader = new EventLogReader(eventsQuery);
+                using (EventLogReader logReader = new EventLogReader(eventsQuery))
 
                 for (EventRecord eventNext = logReader.ReadEvent(); eventNext != null; eventNext = logReader.ReadEvent())
+
+                using (eventNext)
                 {
                     // Only event 1149 is kept.
                     if (eventNext.Id == 1149)

@@ -25,8 +25,8 @@ namespace ServVulnCheck
 
        
         /// <summary>
-        /// Reading the Security log needs elevated rights; an UnauthorizedAccessException is
-        /// swallowed silently here, leaving the list empty.
+        /// Reading the Security log needs elevated rights; without them the list stays empty and
+        /// the user is told so.
         /// </summary>
         public override void buildList()
         {
@@ -36,9 +36,11 @@ namespace ServVulnCheck
             try
             {
                 //The reading itself
-                EventLogReader logReader = new EventLogReader(eventsQuery);
+                using (EventLogReader logReader = new EventLogReader(eventsQuery))
 
                 for (EventRecord eventNext = logReader.ReadEvent(); eventNext != null; eventNext = logReader.ReadEvent())
+
+                using (eventNext)
                 {
                     // 4720 and 4731 are the two IDs UsersDataCollector reads back; it treats 4720
                     // as a user and 4731 as a group, so any new ID here must be handled there too.
@@ -81,6 +83,8 @@ namespace ServVulnCheck
             }
             catch (UnauthorizedAccessException)
             {
+                Console.WriteLine("Please run the program as Administrator.");
+                System.Diagnostics.Trace.WriteLine("Please run the program as Administrator.");
             }
             catch (EventLogException)
             {

@@ -43,7 +43,7 @@ namespace System.Diagnostics.Eventing.Reader
         }
     }
 
-    public class EventRecord
+    public class EventRecord : IDisposable
     {
         private XmlElement event_element;
 
@@ -76,9 +76,13 @@ namespace System.Diagnostics.Eventing.Reader
         {
             return event_element.OuterXml;
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class EventLogReader
+    public class EventLogReader : IDisposable
     {
         private Queue<EventRecord> records;
 
@@ -102,6 +106,10 @@ namespace System.Diagnostics.Eventing.Reader
         public EventRecord ReadEvent()
         {
             return records.Count > 0 ? records.Dequeue() : null;
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

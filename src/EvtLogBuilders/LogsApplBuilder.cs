@@ -27,8 +27,9 @@ namespace ServVulnCheck.EvtLogBuilders
             {
                 // Reads the whole log from oldest to newest. Only matching records are parsed into
                 // XML.
-                EventLogReader logReader = new EventLogReader(logQuery);
+                using (EventLogReader logReader = new EventLogReader(logQuery))
                 for (EventRecord evt = logReader.ReadEvent(); evt != null; evt = logReader.ReadEvent())
+                using (evt)
                 {
                     // The provider check keeps out other sources that reuse the same ids.
                     if (((evt.Id == 1034) || (evt.Id == 1035)) && (evt.ProviderName == "MsiInstaller"))

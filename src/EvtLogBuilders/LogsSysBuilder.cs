@@ -27,8 +27,9 @@ namespace ServVulnCheck.EvtLogBuilders
 
             try
             {
-                EventLogReader logReader = new EventLogReader(logQuery);
+                using (EventLogReader logReader = new EventLogReader(logQuery))
                 for (EventRecord evt = logReader.ReadEvent(); evt != null; evt = logReader.ReadEvent())
+                using (evt)
                 {
                     if ((evt.Id == 7023) || (evt.Id == 7024) || (evt.Id == 7034))
                     {
