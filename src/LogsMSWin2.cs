@@ -33,7 +33,6 @@ namespace ServVulnCheck
                 using (EventLogReader logReader = new EventLogReader(eventsQuery))
 
                 for (EventRecord eventNext = logReader.ReadEvent(); eventNext != null; eventNext = logReader.ReadEvent())
-
                 using (eventNext)
                 {
                     // Only event 1149 is kept.

@@ -39,7 +39,6 @@ namespace ServVulnCheck
                 using (EventLogReader logReader = new EventLogReader(eventsQuery))
 
                 for (EventRecord eventNext = logReader.ReadEvent(); eventNext != null; eventNext = logReader.ReadEvent())
-
                 using (eventNext)
                 {
                     // 4720 and 4731 are the two IDs UsersDataCollector reads back; it treats 4720
