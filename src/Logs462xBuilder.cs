@@ -24,7 +24,6 @@ namespace ServVulnCheck
 
             try
             {
-                EvtLog evtLog;
                 using (EventLogReader eventLogReader = new EventLogReader(query))
                 for (EventRecord eventInstance = eventLogReader.ReadEvent(); eventInstance != null; eventInstance = eventLogReader.ReadEvent())
                 using (eventInstance)
@@ -78,9 +77,8 @@ namespace ServVulnCheck
 
                         int logon_type = int.Parse(logont);
 
-                        evtLog = new EvtLog(eventInstance.Id, int.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml),
-                               src_ip, ddomain, user, logon_type, process_name, workstation_name, eventInstance.TimeCreated);
-                        this._evtLogs.Add(evtLog);
+                        this._evtLogs.Add(new EvtLog(eventInstance.Id, int.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml),
+                               src_ip, ddomain, user, logon_type, process_name, workstation_name, eventInstance.TimeCreated));
                     }
                 }
             }

@@ -68,8 +68,7 @@ namespace ServVulnCheck
 
                        
                         // Address and computer are left empty for these events.
-                        EvtLog eventLg = new EvtLog((int)eventNext.Id, Int32.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml), "", domain_name, user_name, 0, "", "", eventNext.TimeCreated);
-                        _evtLogs.Add(eventLg);
+                        _evtLogs.Add(new EvtLog((int)eventNext.Id, Int32.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml), "", domain_name, user_name, 0, "", "", eventNext.TimeCreated));
                     }
 
                 }

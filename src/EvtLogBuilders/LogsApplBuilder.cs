@@ -21,7 +21,6 @@ namespace ServVulnCheck.EvtLogBuilders
         {
             EventLogQuery logQuery = new EventLogQuery("Application", System.Diagnostics.Eventing.Reader.PathType.LogName);
             XmlDocument eventsXML = new XmlDocument();
-            EvtLog tmpEvtLog;
 
             try
             {

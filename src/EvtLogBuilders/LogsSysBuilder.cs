@@ -23,7 +23,6 @@ namespace ServVulnCheck.EvtLogBuilders
             // One XmlDocument is reused, and each LoadXml replaces the previous record's content.
             EventLogQuery logQuery = new EventLogQuery("System", System.Diagnostics.Eventing.Reader.PathType.LogName);
             XmlDocument eventsXML = new XmlDocument();
-            EvtLog tmpEvtLog;
 
             try
             {
