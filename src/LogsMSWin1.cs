@@ -48,7 +48,7 @@ namespace ServVulnCheck
 
                         // Address is the source of the session; the fields after the account are
                         // passed as 0, "" since this log gives no values for them.
-                        _evtLogs.Add(new EvtLog((int)eventNext.Id, Int32.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml), doc.GetElementsByTagName("Address")[0].InnerXml, acc_name[0], acc_name[1], 0, "", doc.GetElementsByTagName("Computer")[0].InnerXml, eventNext.TimeCreated));
+                        _evtLogs.Add(new EvtLog(eventNext.Id, Int32.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml), doc.GetElementsByTagName("Address")[0].InnerXml, acc_name[0], acc_name[1], 0, "", doc.GetElementsByTagName("Computer")[0].InnerXml, eventNext.TimeCreated));
                     }
                 }
             }

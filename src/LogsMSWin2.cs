@@ -42,7 +42,7 @@ namespace ServVulnCheck
                         // Param1, Param2 and Param3 are taken in reverse order: Param3 fills the
                         // address slot, Param2 the domain slot and Param1 the user slot, matching
                         // the argument order used for event 21.
-                        _evtLogs.Add(new EvtLog((int)eventNext.Id, Int32.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml), doc.GetElementsByTagName("Param3")[0].InnerXml, doc.GetElementsByTagName("Param2")[0].InnerXml, doc.GetElementsByTagName("Param1")[0].InnerXml, 0, "", doc.GetElementsByTagName("Computer")[0].InnerXml, eventNext.TimeCreated));
+                        _evtLogs.Add(new EvtLog(eventNext.Id, Int32.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml), doc.GetElementsByTagName("Param3")[0].InnerXml, doc.GetElementsByTagName("Param2")[0].InnerXml, doc.GetElementsByTagName("Param1")[0].InnerXml, 0, "", doc.GetElementsByTagName("Computer")[0].InnerXml, eventNext.TimeCreated));
                     }
                     
 

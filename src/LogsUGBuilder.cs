@@ -68,7 +68,7 @@ namespace ServVulnCheck
 
                        
                         // Address and computer are left empty for these events.
-                        _evtLogs.Add(new EvtLog((int)eventNext.Id, Int32.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml), "", domain_name, user_name, 0, "", "", eventNext.TimeCreated));
+                        _evtLogs.Add(new EvtLog(eventNext.Id, Int32.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml), "", domain_name, user_name, 0, "", "", eventNext.TimeCreated));
                     }
 
                 }

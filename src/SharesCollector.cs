@@ -106,7 +106,7 @@ namespace ServVulnCheck
                     {
                         // S-1-1-0 is the well-known SID for Everyone; matching the SID rather than
                         // the name makes this work on localized systems.
-                        if (((SecurityIdentifier)(new NTAccount(trustee["Name"] as string).Translate(typeof(SecurityIdentifier)))).ToString() == "S-1-1-0")
+                        if (new NTAccount(trustee["Name"] as string).Translate(typeof(SecurityIdentifier)).ToString() == "S-1-1-0")
                         {
                             userWithAccess = "Everyone";
                         }
@@ -209,7 +209,7 @@ namespace ServVulnCheck
                 if (((String)adminShare["Name"]).EndsWith("$"))
                 {
                     // Only four values are given for five columns; the last one is left as DBNull.
-                    table.Rows.Add((String)adminShare["Name"], (String)adminShare["Path"], null, null);
+                    table.Rows.Add(adminShare["Name"], adminShare["Path"], null, null);
                 }
             }
 
