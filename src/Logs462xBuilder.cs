@@ -34,7 +34,7 @@ namespace ServVulnCheck
 
                         string src_ip = "";
                         string user = "";
-                        string ddomain = "";
+                        string domain_name = "";
                         // Events without a LogonType field keep "0" so that int.Parse below still
                         // succeeds.
                         string logont = "0";
@@ -52,7 +52,7 @@ namespace ServVulnCheck
                             }
                             if (node.Attributes["Name"].Value == "TargetDomainName")
                             {
-                                ddomain = node.InnerXml;
+                                domain_name = node.InnerXml;
                             }
                             if (node.Attributes["Name"].Value == "LogonType")
                             {
@@ -70,7 +70,7 @@ namespace ServVulnCheck
 
                         // Accounts in the NT AUTHORITY domain are dropped so system service logons
                         // do not fill the audit.
-                        if (!domainNameOK(ddomain))
+                        if (!domainNameOK(domain_name))
                         {
                             continue;
                         }
@@ -78,7 +78,7 @@ namespace ServVulnCheck
                         int logon_type = int.Parse(logont);
 
                         this._evtLogs.Add(new EvtLog(eventInstance.Id, int.Parse(doc.GetElementsByTagName("EventRecordID")[0].InnerXml),
-                               src_ip, ddomain, user, logon_type, process_name, workstation_name, eventInstance.TimeCreated));
+                               src_ip, domain_name, user, logon_type, process_name, workstation_name, eventInstance.TimeCreated));
                     }
                 }
             }

@@ -129,7 +129,7 @@ namespace ServVulnCheck
             // is read, so the order of assignment and construction matters.
             logRetriever.evtLogBuilder = new Logs261Builder(); // 261
             logRetriever.constructLogList();
-            List<EvtLog> secUsrExcList = logRetriever.getEvtLogLst();
+            List<EvtLog> logs261List = logRetriever.getEvtLogLst();
 
             logRetriever.evtLogBuilder = new Logs462xBuilder(); // 4624 x 4625
             logRetriever.constructLogList();
@@ -144,7 +144,7 @@ namespace ServVulnCheck
             List<EvtLog> mswin2List = logRetriever.getEvtLogLst();
 
             // Defining structure of DataTables
-            loginAuditLogsDirector.loginAuditBuilder = new ComplexLoginAuditBuilder(secUsrExcList, loginAuditList, 5, 300);
+            loginAuditLogsDirector.loginAuditBuilder = new ComplexLoginAuditBuilder(logs261List, loginAuditList, 5, 300);
             loginAuditLogsDirector.constructLoginAudit();
             ResultObject resultObject = loginAuditLogsDirector.getLoginAudit();
 

@@ -117,8 +117,8 @@ internal class SystemInfoCollector : ResultObjectDecor
 
         // Both arrays start with two empty entries, so the row built below can always index [0]
         // and [1], even when the helper throws before assigning.
-        String[] ierpflags = new String[] { String.Empty, 
-                                            String.Empty };
+        String[] ieescflags = new String[] { String.Empty, 
+                                             String.Empty };
         String[] rdpports = new String[] { String.Empty, 
                                            String.Empty };
         try
@@ -130,7 +130,7 @@ internal class SystemInfoCollector : ResultObjectDecor
              * {A509B1A7-37EF-4b3f-8CFC-4F3A74704073}
              * = Users
              */
-            ierpflags = getIEesc();
+            ieescflags = getIEesc();
         }
         catch (System.Exception be)
         {
@@ -179,7 +179,7 @@ internal class SystemInfoCollector : ResultObjectDecor
         // how a local account appears.
         stateTable.Rows.Add(new object[] {
             osname, hostname, uac_val, temp_folder, temp_folder_default,
-            ierpflags[0], ierpflags[1], rdpports[0], rdpports[1],
+            ieescflags[0], ieescflags[1], rdpports[0], rdpports[1],
                 (domainname.ToLower() == hostname.ToLower() ? 
                         String.Empty : domainname),
             domain_name_full

@@ -62,13 +62,13 @@ namespace ServVulnCheck
                 ManagementObjectSearcher moSearch
                     = new ManagementObjectSearcher("SELECT * FROM Win32_QuickFixEngineering");
 
-                ManagementObjectCollection ManagementObjectCollection = moSearch.Get();
+                ManagementObjectCollection moCollection = moSearch.Get();
 
                 // Countdown of date formats for InstalledOn: 4 means "M/d/yyyy", 3 means
                 // "yyyyMMdd", 2 means a hex FILETIME, and 1 means store no date. Each
                 // FormatException moves to the next form.
                 int tryDateParse = 4;
-                foreach (ManagementObject MO in ManagementObjectCollection)
+                foreach (ManagementObject MO in moCollection)
                     {
                     installedUpdates.Add(MO["HotFixID"].ToString());
 
@@ -138,7 +138,7 @@ namespace ServVulnCheck
 
 
                     }
-            ManagementObjectCollection.Dispose();
+            moCollection.Dispose();
             moSearch.Dispose();
 
             // Only hotfix IDs are matched, so the patch check does not depend on whether the date
